@@ -8,7 +8,7 @@ namespace BelveLia.Calibration
     /// Holds the calibration values decoded from a sensor tag's calibration block; the
     /// parameterless constructor only fills placeholders.
     /// </summary>
-    public class TELIDCalibValues
+    public partial class TELIDCalibValues
     {
         public DateTime CalibrationTime;
         public string CalibrationMode;

@@ -29,7 +29,7 @@ namespace BelveLia.Calibration
     /// <summary>
     /// Calibration values
     /// </summary>
-    public class TELIDCalibValues
+    public partial class TELIDCalibValues
     {
         //Gain Value Info
         public static int GAIN_STATUS_OFFSET { get; set; }
@@ -65,19 +65,19 @@ namespace BelveLia.Calibration
         }
 
         /// <summary>
-        /// Layout of the reply: gain status byte at 0, gain data at 4 for 32 bytes, linearity
-        /// status at 36, its data at 40 for 28 bytes.
+        /// Layout of the reply: gain status byte at 0, gain data at 4 for 48 bytes, linearity
+        /// status at 52, its data at 56 for 28 bytes.
         /// </summary>
         private void SetParameters()
         {
             GAIN_STATUS_OFFSET = 0;
             GAIN_STATUS_SIZE = 1;
             GAIN_DATA_OFFSET = 4;
-            GAIN_DATA_SIZE = 32;
+            GAIN_DATA_SIZE = 48;
 
-            MCF_STATUS_OFFSET = 36;
+            MCF_STATUS_OFFSET = 52;
             MCF_STATUS_SIZE = 1;
-            MCF_DATA_OFFSET = 40;
+            MCF_DATA_OFFSET = 56;
             MCF_DATA_SIZE = 28;
         }
 
@@ -91,15 +91,15 @@ namespace BelveLia.Calibration
             bool res = false;
             int totalsink = GAIN_STATUS_SIZE + GAIN_DATA_SIZE;
 
-            // Gain values are filled only when the status byte is 0 and the reply has more than 33
+            // Gain values are filled only when the status byte is 0 and the reply has more than 49
             // bytes; otherwise GainValues stays null.
             if (((this.DataCalib[GAIN_STATUS_OFFSET]) == 0) && ((this.DataCalib.Count - 1) >= totalsink))
             {
-                // GetRange(4, 32) needs at least 36 bytes, which the length check above does not
+                // GetRange(4, 48) needs at least 52 bytes, which the length check above does not
                 // ensure.
                 _data.AddRange(DataCalib.GetRange((int)GAIN_DATA_OFFSET, ((int)GAIN_DATA_SIZE)));
-                // Each value is 8 bytes read in host order and then swapped; MaxValue3 reads bytes
-                // 40–47 of a 32-byte slice, so it throws.
+                // Each value is 8 bytes read in host order and then swapped; the slot at 32 holds a
+                // MaxValue2 that is not read.
                 this.GainValues = new CalibGainValues
                 {
                     Gain = System.BitConverter.ToInt64(_data.GetRange(0, 8).ToArray(), 0).Swap(),
