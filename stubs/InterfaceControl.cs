@@ -137,12 +137,22 @@ namespace microsensys.DevTools.Communication.InterfaceControl
                     {
                         return;
                     }
-                    if (!m_Cancel)
+                    if (m_Cancel)
+                    {
+                        m_Cancel = false;
+                        m_Queue.Clear();
+                    }
+                    else
                     {
                         commands = m_Queue.Dequeue();
                     }
                 }
-                foreach (Command command in commands ?? new List<Command>())
+                if (commands == null)
+                {
+                    CommandResultChanged?.Invoke(this, new CommandResultEventArgs("CANCEL", ResultCancelled, null));
+                    continue;
+                }
+                foreach (Command command in commands)
                 {
                     lock (m_Lock)
                     {
@@ -153,16 +163,6 @@ namespace microsensys.DevTools.Communication.InterfaceControl
                     }
                     CommandResultChanged?.Invoke(this, new CommandResultEventArgs(command.Name, 0, m_Tag.Answer(command.Bytes)));
                 }
-                lock (m_Lock)
-                {
-                    if (!m_Cancel)
-                    {
-                        continue;
-                    }
-                    m_Cancel = false;
-                    m_Queue.Clear();
-                }
-                CommandResultChanged?.Invoke(this, new CommandResultEventArgs("CANCEL", ResultCancelled, null));
             }
         }
     }
