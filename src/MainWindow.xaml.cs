@@ -281,6 +281,8 @@ namespace BelveLia
                     label_found.Background = Brushes.PaleGoldenrod;
                     label_Write.Content = string.Empty;
                     label_Write.Background = Brushes.Transparent;
+                    // The tag type is found anew by this write's READ_BLOCK_2, as for a read.
+                    IsTELIDpassive = false;
                     // Replaced below by the padded text; the empty array only covers the early
                     // return.
                     MNRtoWrite = new byte[8];
@@ -568,7 +570,18 @@ namespace BelveLia
                             }
                             else if (button_Write.Tag == "Cancel")
                             {
-                                StartSendingWriteCMD(MNRtoWrite);
+                                try
+                                {
+                                    StartSendingWriteCMD(MNRtoWrite);
+                                }
+                                catch (FormatException)
+                                {
+                                    // Amplitude or offset is no number: nothing is written, and
+                                    // the cancel result (254) puts the buttons back.
+                                    Tracer.WriteLine("False convertion Amp/Offset to write");
+                                    MessageBox.Show("Amplitude and offset must be numbers.", "Write Information", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                                    m_RFIDReader.CancelOperation();
+                                }
                             }
                             break;
                         case "READ_BLOCK_3": //Read calibration amplitude block 3
@@ -814,8 +827,8 @@ namespace BelveLia
             // The ID is read again first, so a write fails at once if the tag has left the field.
             commands.Add(new Command("READ_ROC", m_RFIDReader.get3000Command(0xA1, null), null, new CommandInfo.ErrorHandling(false, true, false)));
 
-            // Needs the read step to have set IsTELIDpassive; float.Parse throws on empty or bad
-            // text and nothing here catches it.
+            // IsTELIDpassive comes from this write's block-2 read; float.Parse throws on empty or
+            // bad text, and the READ_BLOCK_2 handler catches it.
             if (IsTELIDpassive && AddCalib)
             {
                 _buffer = (BitConverter.GetBytes(float.Parse(textBox_Amp.Text))).ToList();

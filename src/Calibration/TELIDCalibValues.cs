@@ -33,7 +33,8 @@ namespace BelveLia.Calibration
             Tmax = Tmax = 0;
             Amp = 0;
             Offset = 0;
-            Cust_ID0 = Cust_ID1 = new List<byte>();
+            Cust_ID0 = new List<byte>();
+            Cust_ID1 = new List<byte>();
         }
 
         /// <summary>
