@@ -30,7 +30,7 @@ namespace BelveLia.Calibration
             CalibrationTime = new DateTime();
             CalibrationMode = "";
             Pmin = Pmax = 0;
-            Tmax = Tmax = 0;
+            Tmin = Tmax = 0;
             Amp = 0;
             Offset = 0;
             Cust_ID0 = new List<byte>();
@@ -65,7 +65,7 @@ namespace BelveLia.Calibration
             }
 
             //// Byte 2-3 : Date, CalibMode
-            UInt16 dateCalib = (UInt16)((UInt16)_calibBytes[2] * 256 + (UInt16)_calibBytes[3]);
+            UInt16 dateCalib = (UInt16)(_calibBytes[2] * 256 + _calibBytes[3]);
             // Bits 15-11 are years after 2010, bits 10-7 the month and bits 6-2 the day. For
             // example, 0x1A85 gives 2013-05-01 with mode PA. A month or day of zero makes DateTime
             // throw.

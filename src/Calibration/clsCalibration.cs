@@ -45,7 +45,7 @@ namespace BelveLia.Calibration
 
 
         /// <summary>
-        /// Never set in the constructor shown.
+        /// Never set by this class.
         /// </summary>
         public TELIDCalibValues StructCalib { get; set; }
         public List<byte> DataCalib { get; set; }
@@ -89,15 +89,15 @@ namespace BelveLia.Calibration
         {
             List<byte> _data = new List<byte>();
             bool res = false;
-            int totalsink = GAIN_STATUS_SIZE + GAIN_DATA_SIZE;
+            int totalSize = GAIN_STATUS_SIZE + GAIN_DATA_SIZE;
 
             // Gain values are filled only when the status byte is 0 and the reply has more than 49
             // bytes; otherwise GainValues stays null.
-            if (((this.DataCalib[GAIN_STATUS_OFFSET]) == 0) && ((this.DataCalib.Count - 1) >= totalsink))
+            if (((this.DataCalib[GAIN_STATUS_OFFSET]) == 0) && ((this.DataCalib.Count - 1) >= totalSize))
             {
                 // GetRange(4, 48) needs at least 52 bytes, which the length check above does not
                 // ensure.
-                _data.AddRange(DataCalib.GetRange((int)GAIN_DATA_OFFSET, ((int)GAIN_DATA_SIZE)));
+                _data.AddRange(DataCalib.GetRange(GAIN_DATA_OFFSET, GAIN_DATA_SIZE));
                 // Each value is 8 bytes read in host order and then swapped; the slot at 32 holds a
                 // MaxValue2 that is not read.
                 this.GainValues = new CalibGainValues
