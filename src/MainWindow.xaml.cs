@@ -410,7 +410,7 @@ namespace BelveLia
             }
             catch (Exception ex)
             {
-                Tracer.WriteLine("Data Textbox exception -> to calculate symbol string " + ex.Message.ToString());
+                Tracer.WriteLine("Data Textbox exception -> to calculate symbol string " + ex.Message);
             }            
         }
         #endregion
@@ -466,7 +466,7 @@ namespace BelveLia
                             if ((int)StatusLabel_State.Tag != e.readerIDAsInteger)
                             {
                                 m_readerconnected = true;
-                                m_ReaderID = (int)e.readerIDAsInteger;                                
+                                m_ReaderID = e.readerIDAsInteger;                                
                                 StatusLabel_State.Tag = e.readerIDAsInteger;
                                 ChangeReaderStatus(Brushes.LightGreen, string.Format("Reader {0} connected", m_ReaderID));
 
@@ -497,7 +497,7 @@ namespace BelveLia
             }
             catch (Exception ex)
             {
-                Tracer.WriteLine("InformationReaderChanged Exception: " + ex.Message.ToString());
+                Tracer.WriteLine("InformationReaderChanged Exception: " + ex.Message);
                 Tracer.WriteLine(ex.StackTrace);
             }
         }
@@ -607,7 +607,7 @@ namespace BelveLia
                         case "READ Complete":                            
 
                             ChangeWriteOpStatus("TELID® Data read", Brushes.LightGreen);
-                            textBox_DALDATRA.Text = string.Format("{0}", Converter.ASCII.FromByteArray(m_DataDALDATRA.ToArray()));
+                            textBox_DALDATRA.Text = Converter.ASCII.FromByteArray(m_DataDALDATRA.ToArray());
                             // Amp and offset buffers are filled only when blocks 3 and 4 were
                             // read, which needs the same two flags.
                             if (IsTELIDpassive && AddCalib)
@@ -665,11 +665,11 @@ namespace BelveLia
                             // ms. It blocks the UI thread for that time before the next reply is
                             // handled.
                             int time = e.Data[14] * 10;
-                            Thread.Sleep((int)time);
+                            Thread.Sleep(time);
                             break;
                         case "READ_CALIB":
                             if (e.Data == null) { return; }
-                            Tracer.WriteLine($"CALIB Data: {Converter.HEXString.FromByteArray(e.Data.ToArray(), " ")}");
+                            Tracer.WriteLine($"CALIB Data: {Converter.HEXString.FromByteArray(e.Data, " ")}");
                             // Parse of the raw reply; gain values are set only when its status
                             // byte is 0 and it is long enough.
                             m_TELID_Calib = new TELIDCalibValues(e.Data);
@@ -696,12 +696,12 @@ namespace BelveLia
                     // while searching and is shown on the search label.
                     if (LastOperationOK == "SELECT_DOC_MODE" || LastOperationOK == "")
                     {
-                        label_found.Content = string.Format("Op. cancelled");
+                        label_found.Content = "Op. cancelled";
                         label_found.Background = Brushes.Tomato;
                     }
                     else
                     {                        
-                        label_Write.Content = string.Format("Cancel");
+                        label_Write.Content = "Cancel";
                         label_Write.Background = Brushes.Tomato;
                     }
                     progressbar.IsIndeterminate = false;
@@ -730,7 +730,7 @@ namespace BelveLia
             }
             catch (Exception ex)
             {
-                Tracer.WriteLine("CommandResultEvent Exception: " + ex.Message.ToString());
+                Tracer.WriteLine("CommandResultEvent Exception: " + ex.Message);
                 Tracer.WriteLine(ex.Message + " : " + ex.StackTrace);
             }
         }
@@ -771,7 +771,7 @@ namespace BelveLia
             List<Command> commands = new List<Command>();
 
             //Sending Create Script Command
-            commands.Add(new Command("SELECT_DOC_MODE", m_RFIDReader.getv4Command((byte)0x10, Reader_CMDs.StopScript, new byte[1]), null, new CommandInfo.ErrorHandling(false, true, false)));
+            commands.Add(new Command("SELECT_DOC_MODE", m_RFIDReader.getv4Command(0x10, Reader_CMDs.StopScript, new byte[1]), null, new CommandInfo.ErrorHandling(false, true, false)));
             // The stop command is sent whenever a new reader ID is seen, including on a reconnect.
             this.m_RFIDReader.StartSendingCommands(commands);
             Tracer.WriteLine("StartSendingCommands STOP SCRIPT");
@@ -786,7 +786,7 @@ namespace BelveLia
             List<Command> commands = new List<Command>();
 
             //Sending Create Script Command
-            commands.Add(new Command("RESET", m_RFIDReader.getv4Command((byte)0x10, Reader_CMDs.SoftReset, new byte[1]), null, new CommandInfo.ErrorHandling(true, true, false)));
+            commands.Add(new Command("RESET", m_RFIDReader.getv4Command(0x10, Reader_CMDs.SoftReset, new byte[1]), null, new CommandInfo.ErrorHandling(true, true, false)));
 
             this.m_RFIDReader.StartSendingCommands(commands);
             Tracer.WriteLine("StartSendingCommands RESET");
@@ -999,7 +999,7 @@ namespace BelveLia
         /// <param name="_status"> OP. String</param>
         private void ChangeOpStatus(string _status, Brush _ColorStatus)
         {
-            label_found.Content = string.Format($"{_status}");
+            label_found.Content = _status;
             label_found.Background = _ColorStatus;
         }
 
@@ -1009,7 +1009,7 @@ namespace BelveLia
         /// <param name="_info">OP. String</param>
         private void ChangeWriteOpStatus(string _info, Brush _ColorStatus)
         {
-            label_Write.Content = string.Format($"{_info}");
+            label_Write.Content = _info;
             label_Write.Background = _ColorStatus;
         }
 
