@@ -415,7 +415,7 @@ namespace BelveLia
         }
         #endregion
 
-        #region ChekBoCalibration
+        #region CheckBox Calibration
         private void checkBox_Calib_Click(object sender, RoutedEventArgs e)
         {
             // AddCalib follows the checkbox; the READ_BLOCK_2 handler may also force it to false.
@@ -514,7 +514,6 @@ namespace BelveLia
                     return;
                 }
 
-                byte[] m_data = e.Data;
                 if (e.Result == 0)
                 {
 
@@ -533,24 +532,24 @@ namespace BelveLia
                             ChangeOpStatus(string.Format("TELID®-ID: {0} found", m_TELID_NR), Brushes.LightGreen);
                             break;
                         case "READ_BLOCK_2": //Read Block 2
-                            if (m_data == null) { return; }
+                            if (e.Data == null) { return; }
 
                             // These two leading byte pairs mark a passive tag, which allows
                             // calibration. && binds tighter than ||, so each pair is tested on its
                             // own.
-                            if (m_data[0] == 0x24 && m_data[1] == 0x31 || m_data[0] == 0x50 && m_data[1] == 0x33 )
+                            if (e.Data[0] == 0x24 && e.Data[1] == 0x31 || e.Data[0] == 0x50 && e.Data[1] == 0x33 )
                             {
                                 IsTELIDpassive = true;
 
                                 checkBox_Calib.Content = "Read/Write Calibration";                                
                                 checkBox_Calib.IsEnabled = true;
                             }
-                            else if (m_data[0] == 0x50)
+                            else if (e.Data[0] == 0x50)
                             {
                                 // A 0x50 first byte with '1' or '2' second turns calibration off
                                 // and unchecks the box; any other 0x50 value leaves the earlier
                                 // state as it is.
-                                if (m_data[1] == '1' || m_data[1] == '2' )
+                                if (e.Data[1] == '1' || e.Data[1] == '2' )
                                 {
                                     IsTELIDpassive = AddCalib = false;
                                     checkBox_Calib.Content = "Read/Write Calibration (not supported)";
@@ -585,24 +584,24 @@ namespace BelveLia
                             }
                             break;
                         case "READ_BLOCK_3": //Read calibration amplitude block 3
-                            if (m_data == null) { return; }
+                            if (e.Data == null) { return; }
                             ChangeWriteOpStatus("Amp read", Brushes.PaleGoldenrod);
                             // The reply for a block is copied whole; it is later reversed and read
                             // as a float.
-                            m_DataAmp = new List<byte>(m_data);
+                            m_DataAmp = new List<byte>(e.Data);
                             break;
                         case "READ_BLOCK_4":  //Read calibration offset block 4
                             ChangeWriteOpStatus("Offset read", Brushes.PaleGoldenrod);
-                            m_DataOffset = new List<byte>(m_data);
+                            m_DataOffset = new List<byte>(e.Data);
                             break;
                         case "READ_BLOCK_5": //Read DALDATRA data blocks 5-6
                             ChangeWriteOpStatus("Read started", Brushes.PaleGoldenrod);
                             // Blocks 5 and 6 are appended in order, so the DALDATRA is the 8 bytes of
                             // block 5 then block 6.
-                            m_DataDALDATRA.AddRange(m_data);
+                            m_DataDALDATRA.AddRange(e.Data);
                             break;
                         case "READ_BLOCK_6": //Read DALDATRA data blocks 5-6
-                            m_DataDALDATRA.AddRange(m_data);
+                            m_DataDALDATRA.AddRange(e.Data);
                             break;
                         case "READ Complete":                            
 
@@ -664,8 +663,7 @@ namespace BelveLia
                             // The reply's byte 14 times 10 gives the wait in ms, e.g. 25 gives 250
                             // ms. It blocks the UI thread for that time before the next reply is
                             // handled.
-                            int time = e.Data[14] * 10;
-                            Thread.Sleep(time);
+                            Thread.Sleep(e.Data[14] * 10);
                             break;
                         case "READ_CALIB":
                             if (e.Data == null) { return; }
@@ -821,8 +819,8 @@ namespace BelveLia
         private void StartSendingWriteCMD(byte[] _dataToWrite)
         {
             List<Command> commands = new List<Command>();
-            List<byte> _buffer = new List<byte>();
-            List<byte> _buffer1 = new List<byte>();
+            List<byte> _ampBuffer = new List<byte>();
+            List<byte> _offsetBuffer = new List<byte>();
 
             // The ID is read again first, so a write fails at once if the tag has left the field.
             commands.Add(new Command("READ_ROC", m_RFIDReader.get3000Command(0xA1, null), null, new CommandInfo.ErrorHandling(false, true, false)));
@@ -831,15 +829,15 @@ namespace BelveLia
             // bad text, and the READ_BLOCK_2 handler catches it.
             if (IsTELIDpassive && AddCalib)
             {
-                _buffer = (BitConverter.GetBytes(float.Parse(textBox_Amp.Text))).ToList();
+                _ampBuffer = (BitConverter.GetBytes(float.Parse(textBox_Amp.Text))).ToList();
                 // Reversed to the tag's byte order; reading reverses again, so a written value
                 // reads back the same.
-                _buffer.Reverse();
-                commands.Add(new Command("WRITE_BLOCK_3", m_RFIDReader.get3000Command(0xA2, new byte[] {0x03, _buffer[0],_buffer[1],_buffer[2],_buffer[3] }), null, new CommandInfo.ErrorHandling(false, true, false)));
+                _ampBuffer.Reverse();
+                commands.Add(new Command("WRITE_BLOCK_3", m_RFIDReader.get3000Command(0xA2, new byte[] {0x03, _ampBuffer[0],_ampBuffer[1],_ampBuffer[2],_ampBuffer[3] }), null, new CommandInfo.ErrorHandling(false, true, false)));
 
-                _buffer1 = (BitConverter.GetBytes(float.Parse(textBox_Offset.Text))).ToList();
-                _buffer1.Reverse();
-                commands.Add(new Command("WRITE_BLOCK_4", m_RFIDReader.get3000Command(0xA2, new byte[] { 0x04, _buffer1[0], _buffer1[1], _buffer1[2], _buffer1[3] }), null, new CommandInfo.ErrorHandling(false, true, false)));               
+                _offsetBuffer = (BitConverter.GetBytes(float.Parse(textBox_Offset.Text))).ToList();
+                _offsetBuffer.Reverse();
+                commands.Add(new Command("WRITE_BLOCK_4", m_RFIDReader.get3000Command(0xA2, new byte[] { 0x04, _offsetBuffer[0], _offsetBuffer[1], _offsetBuffer[2], _offsetBuffer[3] }), null, new CommandInfo.ErrorHandling(false, true, false)));               
             }
 
             commands.Add(new Command("WRITE_BLOCK_5", m_RFIDReader.get3000Command(0xA2, new byte[] { 0x05, _dataToWrite[0],_dataToWrite[1],_dataToWrite[2],_dataToWrite[3]}), null, new CommandInfo.ErrorHandling(false, true, false)));           
