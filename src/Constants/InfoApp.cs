@@ -20,7 +20,7 @@ namespace BelveLia.Constants
         
         public static string InfoShortName = "DALDATRA Tool";
         
-        public static string InfoName = $"{InfoShortName}";
+        public static string InfoName = InfoShortName;
        
         public static string Name = InfoShortName;
         //Path where Logging and Settings Files 
